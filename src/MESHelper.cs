@@ -28,6 +28,7 @@ namespace TalroNor
         private string Master = "N_MES";
 
         string ConnectionStrings = "Connection Timeout=0;Pooling=false;Password=<password>;User ID=N_MES;Pooling=false;Data Source=(DESCRIPTION=(ADDRESS_LIST=(ADDRESS=(PROTOCOL=TCP)(HOST=203.0.113.10)(PORT=1521)))(CONNECT_DATA=(SERVER=DEDICATED)(SERVICE_NAME=orcl)));";
+        string LoginUrl = "http://203.0.113.10:8099/mes/mobile/login.action";
         private OracleCommand command = null;
         
         /// <summary>
@@ -40,6 +41,8 @@ namespace TalroNor
 
         public MESHelper(string IP)
         {
+            ConnectionStrings = ConnectionStrings.Replace("203.0.113.10", IP);
+            LoginUrl = LoginUrl.Replace("203.0.113.10", IP);
             connection = new OracleConnection("Data Source=" + IP + "/orcl;User ID=N_MES;PassWord=<password>;");
         }
 
@@ -84,6 +87,7 @@ namespace TalroNor
             if (iPCBA == "")
             {
                 oErrMessage = "主板SN不能为空";
+                return false;
             }
             DataTable dt = (DataTable)ExecuteSql("select ms_firstsn,ms_sncode from CRAFTMATERIAL left join make on cm_makecode=ma_code left join makeserial on ms_firstsn=cm_firstsn and cm_makecode=ms_makecode  where cm_barcode='" + Escape(iPCBA) + "' and nvl(cm_status,0)<>-1 order by cm_id desc", "select");
 
@@ -1569,7 +1573,7 @@ namespace TalroNor
             oErrorMessage = "";
             try
             {
-                string url = "http://203.0.113.10:8099/mes/mobile/login.action";
+                string url = LoginUrl;
                 HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
                 if (request == null)
                 {
