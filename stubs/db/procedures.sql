@@ -1,5 +1,32 @@
 -- 替身: MES 数据库服务器上的存储过程 (真库无法获得), 按 MESHelper.cs 的调用写成, 在 MariaDB 的 Oracle 模式下执行。
 -- 参数名和顺序与 MESHelper.cs 传入的一致, 全部为 in out varchar2。
+-- 工单可分配的地址 (MAC/BT/NETCARD/Code1-3) 与 IMEI 号段, 分配给序列号后记下 ap_sncode / ip_sncode
+create table addresspool (
+  ap_mac varchar2(50) primary key,
+  ap_makecode varchar2(50),
+  ap_bt varchar2(50),
+  ap_netcard varchar2(50),
+  ap_code1 varchar2(100),
+  ap_code2 varchar2(100),
+  ap_code3 varchar2(100),
+  ap_sncode varchar2(50)
+);
+
+create table imeipool (
+  ip_imei1 varchar2(50) primary key,
+  ip_makecode varchar2(50),
+  ip_imei2 varchar2(50),
+  ip_imei3 varchar2(50),
+  ip_imei4 varchar2(50),
+  ip_meid varchar2(50),
+  ip_netcode varchar2(50),
+  ip_psn varchar2(50),
+  ip_id1 varchar2(100),
+  ip_id2 varchar2(100),
+  ip_id3 varchar2(100),
+  ip_sncode varchar2(50)
+);
+
 DELIMITER /
 
 -- 检查序列号与工单、岗位资源: 新序列号在工单首道工序的资源上归属工单; 返回工单号和 ms_id
@@ -103,6 +130,135 @@ begin
       update makeserial set ms_sncode = v_i_sncode where ms_id = v_msid;
     end if;
   end if;
+end;
+/
+
+-- 给序列号分配其工单最小的空闲地址; 已分配过的序列号再次取得同一组
+create or replace procedure CS_GETADDRESSBYMAKECODE_FIMEI(v_i_sncode in out varchar2, v_i_macode in out varchar2,
+  v_o_mac in out varchar2, v_o_bt in out varchar2, v_o_netcard in out varchar2, v_o_code1 in out varchar2,
+  v_o_code2 in out varchar2, v_o_code3 in out varchar2, v_o_errmsg in out varchar2)
+as
+  v_mac varchar2(50);
+begin
+  v_o_errmsg := null;
+  select max(ap_mac) into v_mac from addresspool where ap_sncode = v_i_sncode;
+  if v_mac is null then
+    select min(ap_mac) into v_mac from addresspool where ap_makecode = v_i_macode and ap_sncode is null;
+  end if;
+  if v_i_macode is null then
+    v_o_errmsg := '序列号' || v_i_sncode || '未归属工单';
+  elsif v_mac is null then
+    v_o_errmsg := '工单' || v_i_macode || '没有可分配的MAC';
+  else
+    update addresspool set ap_sncode = v_i_sncode where ap_mac = v_mac;
+    select ap_mac, ap_bt, ap_netcard, ap_code1, ap_code2, ap_code3
+      into v_o_mac, v_o_bt, v_o_netcard, v_o_code1, v_o_code2, v_o_code3 from addresspool where ap_mac = v_mac;
+  end if;
+end;
+/
+
+-- 写入序列号的地址信息; MAC 不可已在其他序列号上
+create or replace procedure CS_SETADDRESSINFO_FIMEI(v_i_sncode in out varchar2, v_i_mac in out varchar2,
+  v_i_bt in out varchar2, v_i_netcard in out varchar2, v_i_code1 in out varchar2, v_i_code2 in out varchar2,
+  v_i_code3 in out varchar2, v_o_errmsg in out varchar2)
+as
+  v_msid number;
+  v_taken number;
+begin
+  v_o_errmsg := null;
+  select max(ms_id) into v_msid from makeserial where ms_sncode = v_i_sncode;
+  select count(1) into v_taken from makeserial where ms_mac = v_i_mac and ms_sncode <> v_i_sncode;
+  if v_msid is null then
+    v_o_errmsg := '序列号' || v_i_sncode || '不存在';
+  elsif v_taken > 0 then
+    v_o_errmsg := 'MAC' || v_i_mac || '已被其他序列号使用';
+  else
+    update makeserial set ms_mac = v_i_mac, ms_bt = v_i_bt, ms_netcard = v_i_netcard, ms_othcode1 = v_i_code1,
+      ms_othcode2 = v_i_code2, ms_othcode3 = v_i_code3 where ms_id = v_msid;
+  end if;
+end;
+/
+
+-- 给序列号分配其工单的 IMEI 号段: 传入 IMEI1 或 NetCode 时取该组, 否则取最小的空闲组; 已分配过的再次取得同一组
+create or replace procedure CS_GETIMEIORNETCODERANGE_FIMEI(v_i_sncode in out varchar2, v_i_macode in out varchar2,
+  v_i_imei in out varchar2, v_i_netcode in out varchar2, v_o_imei1 in out varchar2, v_o_imei2 in out varchar2,
+  v_o_imei3 in out varchar2, v_o_imei4 in out varchar2, v_o_meid in out varchar2, v_o_netcode in out varchar2,
+  v_o_psn in out varchar2, v_o_id1 in out varchar2, v_o_id2 in out varchar2, v_o_id3 in out varchar2,
+  v_o_errmsg in out varchar2)
+as
+  v_makecode varchar2(50);
+  v_imei varchar2(50);
+begin
+  v_o_errmsg := null;
+  select nvl(v_i_macode, max(ms_makecode)) into v_makecode from makeserial where ms_sncode = v_i_sncode;
+  if v_i_imei is not null or v_i_netcode is not null then
+    select max(ip_imei1) into v_imei from imeipool where ip_makecode = v_makecode
+       and (ip_imei1 = v_i_imei or ip_netcode = v_i_netcode) and nvl(ip_sncode, v_i_sncode) = v_i_sncode;
+  else
+    select max(ip_imei1) into v_imei from imeipool where ip_sncode = v_i_sncode;
+    if v_imei is null then
+      select min(ip_imei1) into v_imei from imeipool where ip_makecode = v_makecode and ip_sncode is null;
+    end if;
+  end if;
+  if v_makecode is null then
+    v_o_errmsg := '序列号' || v_i_sncode || '未归属工单';
+  elsif v_imei is null then
+    v_o_errmsg := '工单' || v_makecode || '没有可分配给序列号' || v_i_sncode || '的IMEI';
+  else
+    update imeipool set ip_sncode = v_i_sncode where ip_imei1 = v_imei;
+    select ip_imei1, ip_imei2, ip_imei3, ip_imei4, ip_meid, ip_netcode, ip_psn, ip_id1, ip_id2, ip_id3
+      into v_o_imei1, v_o_imei2, v_o_imei3, v_o_imei4, v_o_meid, v_o_netcode, v_o_psn, v_o_id1, v_o_id2, v_o_id3
+      from imeipool where ip_imei1 = v_imei;
+  end if;
+end;
+/
+
+-- 写入序列号的 IMEI 信息; IMEI1 不可已在其他序列号上
+create or replace procedure CS_SETIMEIINFO_FIMEI(v_i_sncode in out varchar2, v_i_imei1 in out varchar2,
+  v_i_imei2 in out varchar2, v_i_imei3 in out varchar2, v_i_imei4 in out varchar2, v_i_meid in out varchar2,
+  v_i_netcode in out varchar2, v_i_psn in out varchar2, v_i_id1 in out varchar2, v_i_id2 in out varchar2,
+  v_i_id3 in out varchar2, v_o_errmsg in out varchar2)
+as
+  v_msid number;
+  v_taken number;
+begin
+  v_o_errmsg := null;
+  select max(ms_id) into v_msid from makeserial where ms_sncode = v_i_sncode;
+  select count(1) into v_taken from makeserial where ms_imei1 = v_i_imei1 and ms_sncode <> v_i_sncode;
+  if v_msid is null then
+    v_o_errmsg := '序列号' || v_i_sncode || '不存在';
+  elsif v_taken > 0 then
+    v_o_errmsg := 'IMEI' || v_i_imei1 || '已被其他序列号使用';
+  else
+    update makeserial set ms_imei1 = v_i_imei1, ms_imei2 = v_i_imei2, ms_imei3 = v_i_imei3, ms_imei4 = v_i_imei4,
+      ms_meid = v_i_meid, ms_netcode = v_i_netcode, ms_psn = v_i_psn, ms_othid1 = v_i_id1, ms_othid2 = v_i_id2,
+      ms_othid3 = v_i_id3 where ms_id = v_msid;
+  end if;
+end;
+/
+
+-- 序列号上的各个号码, 依次为 标签^值 (空的不给)
+create or replace procedure GetMobileAllInfo_NEW(v_ms_id in out varchar2, v_i_code1 in out varchar2,
+  v_i_code2 in out varchar2, v_i_code3 in out varchar2, v_i_code4 in out varchar2, v_i_code5 in out varchar2,
+  v_i_code6 in out varchar2, v_i_code7 in out varchar2, v_i_code8 in out varchar2, v_i_code9 in out varchar2,
+  v_i_code10 in out varchar2, v_i_code11 in out varchar2, v_i_code12 in out varchar2, v_i_code13 in out varchar2,
+  v_i_code14 in out varchar2, v_i_code15 in out varchar2, v_i_code16 in out varchar2, v_i_code17 in out varchar2,
+  v_i_code18 in out varchar2, v_i_code19 in out varchar2, v_i_code20 in out varchar2, v_i_code21 in out varchar2,
+  v_i_code22 in out varchar2, v_i_code23 in out varchar2, v_i_code24 in out varchar2, v_i_code25 in out varchar2)
+as
+begin
+  select nvl2(ms_sncode, 'SN^' || ms_sncode, null), nvl2(ms_mac, 'MAC^' || ms_mac, null),
+         nvl2(ms_bt, 'BT^' || ms_bt, null), nvl2(ms_netcard, 'NETCARD^' || ms_netcard, null),
+         nvl2(ms_othcode1, 'Code1^' || ms_othcode1, null), nvl2(ms_othcode2, 'Code2^' || ms_othcode2, null),
+         nvl2(ms_othcode3, 'Code3^' || ms_othcode3, null), nvl2(ms_imei1, 'IMEI1^' || ms_imei1, null),
+         nvl2(ms_imei2, 'IMEI2^' || ms_imei2, null), nvl2(ms_imei3, 'IMEI3^' || ms_imei3, null),
+         nvl2(ms_imei4, 'IMEI4^' || ms_imei4, null), nvl2(ms_meid, 'MEID^' || ms_meid, null),
+         nvl2(ms_netcode, 'NETCODE^' || ms_netcode, null), nvl2(ms_psn, 'PSN^' || ms_psn, null),
+         nvl2(ms_othid1, 'ID1^' || ms_othid1, null), nvl2(ms_othid2, 'ID2^' || ms_othid2, null),
+         nvl2(ms_othid3, 'ID3^' || ms_othid3, null)
+    into v_i_code1, v_i_code2, v_i_code3, v_i_code4, v_i_code5, v_i_code6, v_i_code7, v_i_code8, v_i_code9,
+         v_i_code10, v_i_code11, v_i_code12, v_i_code13, v_i_code14, v_i_code15, v_i_code16, v_i_code17
+    from makeserial where ms_id = v_ms_id;
 end;
 /
 
