@@ -191,7 +191,7 @@ namespace TalroNor
 
                 int k = MB.Rows.Count;
 
-                if (k == 3)
+                if (k >= 3)
                 {
                     oErrMessage = sc_stepcode + "连续三次测试不良，请进行维修";
                     return false;
@@ -348,12 +348,12 @@ namespace TalroNor
 
             CallProcedure("CS_GETADDRESSBYMAKECODE_FIMEI", paramName, ref param);
 
-            oInfo = oInfo + "MAC:" + param[2].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "BT:" + param[3].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "NETCARD:" + param[4].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "Code1:" + param[5].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "Code2:" + param[6].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "Code3:" + param[7].ToString();
+            oInfo = oInfo + "MAC:" + param[2].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "BT:" + param[3].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "NETCARD:" + param[4].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "Code1:" + param[5].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "Code2:" + param[6].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "Code3:" + param[7].ToString().Replace("null", "");
 
             oErrMessage = param[8];
             if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
@@ -429,16 +429,16 @@ namespace TalroNor
 
             CallProcedure("CS_GETIMEIORNETCODERANGE_FIMEI", paramName, ref param);
 
-            oInfo = oInfo + "IMEI1:" + param[4].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "IMEI2:" + param[5].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "IMEI3:" + param[6].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "IMEI4:" + param[7].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "MEID:" + param[8].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "NETCODE:" + param[9].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "PSN:" + param[10].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "ID1:" + param[11].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "ID2:" + param[12].ToString() + "^".Replace("null", "");
-            oInfo = oInfo + "ID3:" + param[13].ToString() + "".Replace("null", "");
+            oInfo = oInfo + "IMEI1:" + param[4].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI2:" + param[5].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI3:" + param[6].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI4:" + param[7].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "MEID:" + param[8].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "NETCODE:" + param[9].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "PSN:" + param[10].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "ID1:" + param[11].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "ID2:" + param[12].ToString().Replace("null", "") + "^";
+            oInfo = oInfo + "ID3:" + param[13].ToString().Replace("null", "");
 
             oErrMessage = param[14];
 
@@ -862,7 +862,10 @@ namespace TalroNor
             }
             oErrMessage = "";
             string MOCode = "";
-            this.GetRcardMOInfo(iSN, out MOCode, out oErrMessage);
+            if (!this.GetRcardMOInfo(iSN, out MOCode, out oErrMessage))
+            {
+                return false;
+            }
             sql.Clear();
             sql.Append("begin ");
             bool IsBreak = false;
@@ -1355,7 +1358,7 @@ namespace TalroNor
                         connection = new OracleConnection(ConnectionStrings);
                         connection.Open();
 
-                        command = new OracleCommand(SQL, connection);
+                        command.Connection = connection;
                         DBAdapter = new OracleDataAdapter();
                         DBAdapter.SelectCommand = command;
                         DBAdapter.Fill((DataTable)Result);
@@ -1369,7 +1372,7 @@ namespace TalroNor
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
+                        command.Connection = connection = new OracleConnection(ConnectionStrings);
                         command.Connection.Open();
                         Result = command.ExecuteNonQuery();
                     }
@@ -1381,7 +1384,7 @@ namespace TalroNor
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
+                        command.Connection = connection = new OracleConnection(ConnectionStrings);
                         command.Connection.Open();
                         Result = command.ExecuteNonQuery();
                     }
@@ -1393,7 +1396,7 @@ namespace TalroNor
                     }
                     catch (Exception)
                     {
-                        command.Connection = new OracleConnection(ConnectionStrings);
+                        command.Connection = connection = new OracleConnection(ConnectionStrings);
                         command.Connection.Open();
                         Result = command.ExecuteNonQuery();
                     }
@@ -1440,6 +1443,10 @@ namespace TalroNor
                 throw new Exception(ex.Message);
 
             }
+            finally
+            {
+                command.Connection.Close();
+            }
             command.Dispose();
 
 
@@ -1464,7 +1471,7 @@ namespace TalroNor
             }
             catch (Exception)
             {
-                command.Connection = new OracleConnection(ConnectionStrings);
+                command.Connection = connection = new OracleConnection(ConnectionStrings);
                 command.Connection.Open();
                 command.ExecuteNonQuery();
             }
@@ -1499,7 +1506,7 @@ namespace TalroNor
             catch (Exception)
             {
 
-                command.Connection = new OracleConnection(ConnectionStrings);
+                command.Connection = connection = new OracleConnection(ConnectionStrings);
                 command.Connection.Open();
                 command.ExecuteNonQuery();
             }

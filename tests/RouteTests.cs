@@ -76,12 +76,19 @@ namespace TalroNor.Tests
         [Fact]
         public void CheckRoutePassed_SendsTheSnToRepairAfterThreeNgsInARow()
         {
-            for (int i = 0; i < 3; i++)
+            string sessions = "select count(*) from information_schema.processlist where user='N_MES'";
+            Assert.True(mes.SetPcbaData("SN0001", "RES-PCBA", "OP01", "NG", "E01", out error), error);
+            object opened = Sample.Query(sessions).Rows[0][0];
+            for (int i = 1; i < 3; i++)
             {
                 Assert.True(mes.SetPcbaData("SN0001", "RES-PCBA", "OP01", "NG", "E01", out error), error);
             }
+            Assert.Equal(opened, Sample.Query(sessions).Rows[0][0]);
             Assert.False(mes.CheckRoutePassed("SN0001", "RES-PCBA", out error));
             Assert.Equal("S-PCBA连续三次测试不良，请进行维修", error);
+
+            Assert.True(mes.SetPcbaData("SN0001", "RES-PCBA", "OP01", "NG", "E01", out error), error);
+            Assert.False(mes.CheckRoutePassed("SN0001", "RES-PCBA", out error));
         }
 
         [Fact]

@@ -73,6 +73,11 @@ namespace Oracle.ManagedDataAccess.Client
             OracleException.Wrap(() => { Inner.Open(); return 0; });
         }
 
+        public void Close()
+        {
+            Inner.Close();
+        }
+
         public OracleTransaction BeginTransaction(IsolationLevel level)
         {
             return new OracleTransaction(OracleException.Wrap(() => Inner.BeginTransaction(level)));
