@@ -18,7 +18,7 @@ namespace TalroNor
     [Guid("5379A8F6-EB38-4A2B-9050-52AD9757E12D")]
     [ComSourceInterfaces(typeof(IMESHelper))]
     [ClassInterface(ClassInterfaceType.None)]
-    [ProgIdAttribute("MELRIMEX.DllService.MESHelper")]
+    [ProgId("MELRIMEX.DllService.MESHelper")]
     public class MESHelper : IMESHelper
     {
         private OracleConnection connection;
@@ -101,7 +101,7 @@ namespace TalroNor
                 oErrMessage = "主板SN未查询到关联信息";
 
             }
-            if (oErrMessage != "" && (object)oErrMessage != null && oErrMessage != "null")
+            if (oErrMessage != "" && oErrMessage != null && oErrMessage != "null")
             {
                 return false;
             }
@@ -180,7 +180,7 @@ namespace TalroNor
                 oErrMessage = "当前序列号" + iSN + "下一工序" + ms_nextstepcode;
                 return false;
             }
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null" || (ms_status == "3" && sc_stepcode == ms_stepcode))
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || (ms_status == "3" && sc_stepcode == ms_stepcode))
             {
                 if (ms_status == "3")
                 {
@@ -356,7 +356,7 @@ namespace TalroNor
             oInfo = oInfo + "Code3:" + param[7].ToString().Replace("null", "");
 
             oErrMessage = param[8];
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return true;
             return false;
         }
@@ -442,7 +442,7 @@ namespace TalroNor
 
             oErrMessage = param[14];
 
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return true;
             return false;
         }
@@ -556,7 +556,7 @@ namespace TalroNor
 
                     for (int i = 1; i < Params.Length; i++)
                     {
-                        if (Params[i] != "" && Params[i] != "null" && (object)Params[i] != null)
+                        if (Params[i] != "" && Params[i] != "null" && Params[i] != null)
                         {
                             dic.Add(Params[i].Split('^')[0], Params[i].Split('^')[1]);
                         }
@@ -645,7 +645,7 @@ namespace TalroNor
 
             CallProcedure("CS_SETADDRESSINFO_FIMEI", paramName, ref param);
             oErrMessage = param[7];
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return true;
             return false;
         }
@@ -796,7 +796,7 @@ namespace TalroNor
 
             oErrorMessage = param[6];
 
-            if (oErrorMessage == "" || (object)oErrorMessage == null || oErrorMessage == "null")
+            if (oErrorMessage == "" || oErrorMessage == null || oErrorMessage == "null")
                 return true;
             return false;
         }
@@ -833,7 +833,7 @@ namespace TalroNor
 
 
             oErrMessage = param[5];
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return true;
             return false;
 
@@ -855,7 +855,7 @@ namespace TalroNor
         public bool SetTestDetail(string iSN, string iClass, string iResCode, string[,] iTestDetail, out string oErrMessage)
         {
 
-            if (iSN == "" || (object)iSN == null)
+            if (iSN == "" || iSN == null)
             {
                 oErrMessage = "SN不能为空";
                 return false;
@@ -878,7 +878,7 @@ namespace TalroNor
                     if (k == 0)
                     {
                         preSql = preSql + "STD_ITEMNAME,";
-                        if (iTestDetail[i, k] == "" || (object)iTestDetail[i, k] == null)
+                        if (iTestDetail[i, k] == "" || iTestDetail[i, k] == null)
                         {
                             IsBreak = true;
                             break;
@@ -963,7 +963,7 @@ namespace TalroNor
             CallProcedure("CS_SETIMEIINFO_FIMEI", paramName, ref param);
 
             oErrMessage = param[11];
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return true;
             return false;
         }
@@ -999,7 +999,7 @@ namespace TalroNor
             oErrMessage = "";
             string MOCode = "";
             this.GetRcardMOInfo(iSN, out MOCode, out oErrMessage);
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null")
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
                 return SetStepFinish(MOCode, iResCode, iSN, "", iResult, iOperator, iErrCode, out oErrMessage);
             else
                 return false;
@@ -1064,7 +1064,7 @@ namespace TalroNor
                 oErrMessage = "当前序列号" + iSN + "下一工序" + ms_nextstepcode;
                 return false;
             }
-            if (oErrMessage == "" || (object)oErrMessage == null || oErrMessage == "null" || (ms_status == "3" && sc_stepcode == ms_stepcode))
+            if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null" || (ms_status == "3" && sc_stepcode == ms_stepcode))
             {
                 if (ms_status == "3")
                 {
@@ -1564,7 +1564,7 @@ namespace TalroNor
 
         private void Reconnect(OracleCommand cmd)
         {
-            if ((cmd.Connection.State == ConnectionState.Closed))
+            if (cmd.Connection.State == ConnectionState.Closed)
             {
                 cmd.Connection.Open();
             }
