@@ -189,9 +189,7 @@ namespace TalroNor
 
                 DataTable MB = (DataTable)ExecuteSql("select 1 from makebadcount where mbc_sncode='" + Escape(iSN) + "' and mbc_stepcode='" + Escape(sc_stepcode) + "' and mbc_status=0", "select");
 
-                int k = MB.Rows.Count;
-
-                if (k >= 3)
+                if (MB.Rows.Count >= 3)
                 {
                     oErrMessage = sc_stepcode + "连续三次测试不良，请进行维修";
                     return false;
@@ -348,12 +346,12 @@ namespace TalroNor
 
             CallProcedure("CS_GETADDRESSBYMAKECODE_FIMEI", paramName, ref param);
 
-            oInfo = oInfo + "MAC:" + param[2].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "BT:" + param[3].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "NETCARD:" + param[4].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "Code1:" + param[5].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "Code2:" + param[6].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "Code3:" + param[7].ToString().Replace("null", "");
+            oInfo = oInfo + "MAC:" + param[2].Replace("null", "") + "^";
+            oInfo = oInfo + "BT:" + param[3].Replace("null", "") + "^";
+            oInfo = oInfo + "NETCARD:" + param[4].Replace("null", "") + "^";
+            oInfo = oInfo + "Code1:" + param[5].Replace("null", "") + "^";
+            oInfo = oInfo + "Code2:" + param[6].Replace("null", "") + "^";
+            oInfo = oInfo + "Code3:" + param[7].Replace("null", "");
 
             oErrMessage = param[8];
             if (oErrMessage == "" || oErrMessage == null || oErrMessage == "null")
@@ -429,16 +427,16 @@ namespace TalroNor
 
             CallProcedure("CS_GETIMEIORNETCODERANGE_FIMEI", paramName, ref param);
 
-            oInfo = oInfo + "IMEI1:" + param[4].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "IMEI2:" + param[5].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "IMEI3:" + param[6].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "IMEI4:" + param[7].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "MEID:" + param[8].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "NETCODE:" + param[9].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "PSN:" + param[10].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "ID1:" + param[11].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "ID2:" + param[12].ToString().Replace("null", "") + "^";
-            oInfo = oInfo + "ID3:" + param[13].ToString().Replace("null", "");
+            oInfo = oInfo + "IMEI1:" + param[4].Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI2:" + param[5].Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI3:" + param[6].Replace("null", "") + "^";
+            oInfo = oInfo + "IMEI4:" + param[7].Replace("null", "") + "^";
+            oInfo = oInfo + "MEID:" + param[8].Replace("null", "") + "^";
+            oInfo = oInfo + "NETCODE:" + param[9].Replace("null", "") + "^";
+            oInfo = oInfo + "PSN:" + param[10].Replace("null", "") + "^";
+            oInfo = oInfo + "ID1:" + param[11].Replace("null", "") + "^";
+            oInfo = oInfo + "ID2:" + param[12].Replace("null", "") + "^";
+            oInfo = oInfo + "ID3:" + param[13].Replace("null", "");
 
             oErrMessage = param[14];
 
@@ -1580,8 +1578,7 @@ namespace TalroNor
             oErrorMessage = "";
             try
             {
-                string url = LoginUrl;
-                HttpWebRequest request = WebRequest.Create(url) as HttpWebRequest;
+                HttpWebRequest request = WebRequest.Create(LoginUrl) as HttpWebRequest;
                 if (request == null)
                 {
                     return false;
@@ -1619,8 +1616,7 @@ namespace TalroNor
 
                         StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                         string strJson = sr.ReadToEnd();
-                        Dictionary<string, object> dic = new Dictionary<string, object>();
-                        dic = ToDictionary(strJson);
+                        Dictionary<string, object> dic = ToDictionary(strJson);
 
                         if (!dic.ContainsKey("erpaccount"))
                         {
@@ -1635,7 +1631,7 @@ namespace TalroNor
             }
             catch (Exception ex)
             {
-                oErrorMessage = ex.Message.ToString();
+                oErrorMessage = ex.Message;
                 return false;
             }
 
