@@ -237,7 +237,7 @@ namespace TalroNor
                 oErrMessage = "用户名,密码,岗位资源必须填写";
                 return false;
             }
-            if (CheckUserLogin(iUserCode, iPassWord, "N_MES", out oErrMessage))
+            if (CheckUserLogin(iUserCode, iPassWord, Master, out oErrMessage))
             {
                 string SQL = "select em_code,em_type,em_name from employee where em_code=:UserName ";
 
