@@ -125,14 +125,14 @@ namespace TalroNor
                 oErrMessage = "SN不能为空";
                 return false;
             }
-            String iBT = iSN;
+            String iInputSN = iSN;
             if (!GetInfoByMaterial(iSN, out iSN, out oErrMessage))
             {
                 oErrMessage = "";
             }
             if (iSN == "")
             {
-                iSN = iBT;
+                iSN = iInputSN;
             }
 
 
@@ -985,14 +985,14 @@ namespace TalroNor
                 oErrMessage = "SN不能为空";
                 return false;
             }
-            String iBT = iSN;
+            String iInputSN = iSN;
             if (!GetInfoByMaterial(iSN, out iSN, out oErrMessage))
             {
                 oErrMessage = "";
             }
             if (iSN == "")
             {
-                iSN = iBT;
+                iSN = iInputSN;
             }
             oErrMessage = "";
             string MOCode = "";
